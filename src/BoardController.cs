@@ -98,7 +98,7 @@ public class BoardController : MonoBehaviour
 
     /// <summary>
     /// Builds the board for the selected level. With genNewGame false the previous layout is reused
-    /// and only the counts and objects are reset, so Replay needs an earlier generated game.
+    /// and only the counts, objects and undo steps are reset, so Replay needs an earlier generated game.
     /// </summary>
     public void InitialGame(bool genNewGame)
     {
@@ -127,6 +127,7 @@ public class BoardController : MonoBehaviour
         originRemainBlocks.CopyTo(remainBlocks, 0);
         RemoveAllBoxObjects();
         RemoveAllDropBombObjects();
+        undoActionStack.Clear();
 
         // Box types run from 2 to numOfType + 1, and remainBlocks[n] gives how many boxes of type
         // n are placed from blocks[n, *].

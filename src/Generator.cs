@@ -254,7 +254,7 @@ public class Generator {
 		while (numOfRemainBlock[type] < num && i < 12) {
 			for(int rep = 1; rep < num; rep++) {
 				int srcItem = 0;
-				if (i > 0) {
+				if (i > 0 && numOfRemainBlock [type] > 1) {
 					// Picks a random earlier clone other than the seed, e.g. with 3 pieces it
 					// picks 1 or 2.
 					srcItem = rand.Next (0, numOfRemainBlock [type] - 1) + 1;
