@@ -112,6 +112,11 @@ public class Host
         return cells;
     }
 
+    /// <summary>
+    /// Where a cell's centre lies in the world, as BoardController places the pieces.
+    /// </summary>
+    public static Vector3 CellCentre(int column, int row) => new Vector3(-2.24f + column * 0.64f, -3.52f + row * 0.64f, 0f);
+
     public static (int column, int row) CellOf(GameObject piece)
     {
         return ((int)Math.Round((piece.transform.position.x + 2.24f) / 0.64f), (int)Math.Round((piece.transform.position.y + 3.52f) / 0.64f));
@@ -159,7 +164,7 @@ public class Host
         {
             return false;
         }
-        point = Camera.main.WorldToScreenPoint(new Vector3(-2.24f + x * 0.64f, -3.52f + y * 0.64f, 0f));
+        point = Camera.main.WorldToScreenPoint(CellCentre(x, y));
         return true;
     }
 

@@ -45,8 +45,9 @@ public class JobTests : Play
         Assert.Null(host.Board()[stop.X, stop.Y]);
         Assert.All(host.Pieces(), p =>
         {
-            Assert.Equal(-2.24f + Host.CellOf(p).column * 0.64f, p.transform.position.x, 0.01f);
-            Assert.Equal(-3.52f + Host.CellOf(p).row * 0.64f, p.transform.position.y, 0.01f);
+            Vector3 centre = Host.CellCentre(Host.CellOf(p).column, Host.CellOf(p).row);
+            Assert.Equal(centre.x, p.transform.position.x, 0.01f);
+            Assert.Equal(centre.y, p.transform.position.y, 0.01f);
         });
 
         Move round = Find(host, m => m.Met == null);
