@@ -14,7 +14,7 @@ public class Host
         + "swipe COL ROW up|down|left|right, tap COL ROW (COL 0 to 7, ROW 0 to 11), press LABEL (a popup's button).";
     const int MaxSteps = 1000;
 
-    static readonly Dictionary<string, Vector3> Directions = new Dictionary<string, Vector3>
+    public static readonly Dictionary<string, Vector3> Directions = new Dictionary<string, Vector3>
     {
         { "up", new Vector3(0f, 64f, 0f) },
         { "down", new Vector3(0f, -64f, 0f) },
@@ -168,7 +168,7 @@ public class Host
         return true;
     }
 
-    static void Pointer(Vector3 point, bool press)
+    public static void Pointer(Vector3 point, bool press)
     {
         Input.mousePosition = point;
         Input.buttonPressed = press;

@@ -98,7 +98,8 @@ public class BoardController : MonoBehaviour
 
     /// <summary>
     /// Builds the board for the selected level. With genNewGame false the previous layout is reused
-    /// and only the counts, objects and undo steps are reset, so Replay needs an earlier generated game.
+    /// and only the counts, objects, undo steps and move in progress are reset, so Replay needs an
+    /// earlier generated game.
     /// </summary>
     public void InitialGame(bool genNewGame)
     {
@@ -128,6 +129,7 @@ public class BoardController : MonoBehaviour
         RemoveAllBoxObjects();
         RemoveAllDropBombObjects();
         undoActionStack.Clear();
+        originalTag = string.Empty;
 
         // Box types run from 2 to numOfType + 1, and remainBlocks[n] gives how many boxes of type
         // n are placed from blocks[n, *].
@@ -630,8 +632,9 @@ public class BoardController : MonoBehaviour
     }
 
     /// <summary>
-    /// At the highest unlocked level this advances the saved level; below it, it just steps the
-    /// dropdown; at the top, it makes a new game of the same level.
+    /// At the highest unlocked level, where Next is on after a bomb and not a win, this makes a new
+    /// game of that level; below it, it just steps the dropdown; at the top, it makes a new game of
+    /// the same level.
     /// </summary>
     public void NextLevel()
     {

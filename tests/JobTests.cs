@@ -128,6 +128,15 @@ public class JobTests : Play
         Assert.Null(host.Run(move.Command));
         Assert.Null(host.Run("replay"));
         Assert.Equal(before, Layout(host));
+
+        // Replay pressed while the candy still slides leaves the new board open to swipes.
+        Vector3 from = Camera.main.WorldToScreenPoint(Host.CellCentre(move.X, move.Y));
+        Host.Pointer(from, true);
+        Host.Pointer(from + Host.Directions[move.Dir], false);
+        Assert.Null(host.Run("replay"));
+        Assert.Equal(before, Layout(host));
+        Assert.Null(host.Run(move.Command));
+        Assert.NotEqual(before, Layout(host));
     }
 
     [Fact]
