@@ -1,13 +1,13 @@
 using UnityEngine;
 /// <summary>
-/// A mutable grid cell; the second constructor argument is y.
+/// A mutable grid cell.
 /// </summary>
 public class Position {
 	public int x;
 	public int y;
 
-	public Position(int x1, int x2) {
-		x = x1;
-		y = x2;
+	public Position(int x, int y) {
+		this.x = x;
+		this.y = y;
 	}
 }
