@@ -24,7 +24,7 @@ public class GameStateController {
 		string gameId = "YOUR_UNITY_ADS_GAME_ID";
 		Advertisement.Initialize (gameId);
 		videoOptions = new ShowOptions();
-		videoOptions.resultCallback = AdCallbackhandler;
+		videoOptions.resultCallback = AdCallbackHandler;
 		RequestInterstitial ();
 		RequestRewardVideo ();
 	}
@@ -37,7 +37,7 @@ public class GameStateController {
 		popup.Show();
 	}
 
-	private void AdCallbackhandler(ShowResult result) {
+	private void AdCallbackHandler(ShowResult result) {
 		switch (result) {
 		// Only a finished video grants a bomb; skipped or failed results give nothing.
 		case ShowResult.Finished: mainController.RewardBomb(); break;
