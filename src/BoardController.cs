@@ -50,7 +50,7 @@ public class BoardController : MonoBehaviour
     float speed = 0.16f;
     private Generator generator;
     private Rigidbody2D box;
-    private Vector2 oiginalPos;
+    private Vector2 originalPos;
     private int randomImageIndex;
     private Stack<UndoAction> undoActionStack;
     private Vector3 mouseDownPos;
@@ -245,7 +245,7 @@ public class BoardController : MonoBehaviour
                 if (rayHit.collider != null)
                 {
 		            box = rayHit.collider.gameObject.GetComponent<Rigidbody2D>();
-		            oiginalPos = box.position;
+		            originalPos = box.position;
                     Debug.Log("Button Down: " + box.tag + ", pos=" + box.position.x + "," + box.position.y);
                 }
                 movement = new Vector2(0f, 0f);
@@ -346,7 +346,7 @@ public class BoardController : MonoBehaviour
             box.MovePosition(new Vector2(xpos, ypos));
             // A box that wraps all the way round to where it started stops there, so a swipe never
             // loops forever.
-            if (Math.Abs(xpos - oiginalPos.x) < 0.01 && Math.Abs(ypos - oiginalPos.y) < 0.01)
+            if (Math.Abs(xpos - originalPos.x) < 0.01 && Math.Abs(ypos - originalPos.y) < 0.01)
             {
                 StopMoving(false);
             }
@@ -432,12 +432,12 @@ public class BoardController : MonoBehaviour
         if (hitBox == null)
         {
             // 999 marks that no bomb object was hit, which Undo reads to skip recreating a bomb.
-            UndoAction undoAction = new UndoAction(oiginalPos.x, oiginalPos.y, 999f, 999f, originalTag, false, true, true, isConverted, convertPos);
+            UndoAction undoAction = new UndoAction(originalPos.x, originalPos.y, 999f, 999f, originalTag, false, true, true, isConverted, convertPos);
             undoActionStack.Push(undoAction);
         }
         else
         {
-            UndoAction undoAction = new UndoAction(oiginalPos.x, oiginalPos.y, hitBox.transform.position.x, hitBox.transform.position.y, originalTag, false, true, true, isConverted, convertPos);
+            UndoAction undoAction = new UndoAction(originalPos.x, originalPos.y, hitBox.transform.position.x, hitBox.transform.position.y, originalTag, false, true, true, isConverted, convertPos);
             undoActionStack.Push(undoAction);
         }
         originalTag = string.Empty;
@@ -489,7 +489,7 @@ public class BoardController : MonoBehaviour
             }
             SpriteRenderer spriteRenderer = box.GetComponent<SpriteRenderer>();
             spriteRenderer.sortingOrder = 0;
-            UndoAction undoAction = new UndoAction(oiginalPos.x, oiginalPos.y, xpos, ypos, originalTag, false, false);
+            UndoAction undoAction = new UndoAction(originalPos.x, originalPos.y, xpos, ypos, originalTag, false, false);
             undoActionStack.Push(undoAction);
             box = null;
             originalTag = string.Empty;
@@ -531,7 +531,7 @@ public class BoardController : MonoBehaviour
                 remainBlocks[n]--;
             }
         }
-        UndoAction undoAction = new UndoAction(oiginalPos.x, oiginalPos.y, hitBox.transform.position.x, hitBox.transform.position.y, originalTag, false, true);
+        UndoAction undoAction = new UndoAction(originalPos.x, originalPos.y, hitBox.transform.position.x, hitBox.transform.position.y, originalTag, false, true);
         undoActionStack.Push(undoAction);
         originalTag = string.Empty;
     }
