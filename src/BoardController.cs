@@ -127,7 +127,7 @@ public class BoardController : MonoBehaviour
         // merges and bombs decrement.
         originRemainBlocks.CopyTo(remainBlocks, 0);
         RemoveAllBoxObjects();
-        RemoveAllDropBombObjects();
+        RemoveAllDropBombImages();
         undoActionStack.Clear();
         originalTag = string.Empty;
 
@@ -193,10 +193,9 @@ public class BoardController : MonoBehaviour
     }
 
     /// <summary>
-    /// Only restores normal sprites on boxes after bomb-drop mode; no objects are removed despite
-    /// the name.
+    /// Puts the normal sprites back on the boxes after bomb-drop mode; no objects are removed.
     /// </summary>
-    void RemoveAllDropBombObjects()
+    void RemoveAllDropBombImages()
     {
         if (gameObjList != null)
         {
@@ -261,7 +260,7 @@ public class BoardController : MonoBehaviour
                     // In bomb-drop mode the pressed box is found again through a ray at its screen
                     // position, after the drop sprites are restored.
                     Vector2 pos = Camera.main.WorldToScreenPoint(new Vector2(box.position.x, box.position.y));
-                    RemoveAllDropBombObjects();
+                    RemoveAllDropBombImages();
                     Ray ray = Camera.main.ScreenPointToRay(pos);
                     RaycastHit2D rayHit = Physics2D.Raycast(ray.origin, ray.direction);
                     if (rayHit.collider != null)
