@@ -30,7 +30,6 @@ public class GameStateController {
 	}
 
 	public void InterstitialFailedToLoad(string error) {
-		string eventName = "InterstitialFailedToLoad";
 		MNPopup popup = new MNPopup("InterstitialFailedToLoad", error);
 		popup
 			.AddAction("OK", delegate() { Debug.Log("InterstitialFailedToLoad : "+ error); });	
