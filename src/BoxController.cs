@@ -10,8 +10,7 @@ public class BoxController : MonoBehaviour
 
     void Start()
     {
-        GameObject gameObject = GameObject.Find("MainBoard");
-        boardController = gameObject.GetComponent<BoardController>();
+        boardController = GameObject.Find("MainBoard").GetComponent<BoardController>();
     }
 
     void OnTriggerEnter2D(Collider2D other)
