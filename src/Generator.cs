@@ -20,9 +20,9 @@ public class Generator {
 	private static int dirRight = 2;
 	private static int dirDown = 3;
 	/// <summary>
-	/// Left is 0 by default, so the directions run 0 to 3 and the code wraps them with "&gt; 3".
+	/// Left is 0, so the directions run 0 to 3 and the code wraps them with "&gt; 3".
 	/// </summary>
-	private static int dirLeft;
+	private static int dirLeft = 0;
 	private int[,] map;
 	private int[] numOfRemainBlock;
 	private Position[,] block;
