@@ -78,7 +78,7 @@ public class BoardController : MonoBehaviour
 
     void toggleCanvas(int canvasId)
     {
-        bool homeFlag = canvasId == 1 ? true : false;
+        bool homeFlag = canvasId == 1;
         homeCanvas.enabled = homeFlag;
         foreach (GameObject go in homeObjs)
         {
@@ -259,7 +259,7 @@ public class BoardController : MonoBehaviour
                 {
                     // In bomb-drop mode the pressed box is found again through a ray at its screen
                     // position, after the drop sprites are restored.
-                    Vector2 pos = Camera.main.WorldToScreenPoint(new Vector2(box.position.x, box.position.y));
+                    Vector2 pos = Camera.main.WorldToScreenPoint(box.position);
                     RemoveAllDropBombImages();
                     Ray ray = Camera.main.ScreenPointToRay(pos);
                     RaycastHit2D rayHit = Physics2D.Raycast(ray.origin, ray.direction);
@@ -299,7 +299,7 @@ public class BoardController : MonoBehaviour
                         }
                         else
                         {
-                            movement = new Vector2(-1f * speed, 0f);
+                            movement = new Vector2(-speed, 0f);
                         }
                     }
                     else if (Math.Abs(xdiff) < Math.Abs(ydiff))
@@ -310,7 +310,7 @@ public class BoardController : MonoBehaviour
                         }
                         else
                         {
-                            movement = new Vector2(0f, -1f * speed);
+                            movement = new Vector2(0f, -speed);
                         }
                     }
                     originalTag = box.tag;
@@ -675,7 +675,7 @@ public class BoardController : MonoBehaviour
                 if (undoAction.isConverted)
                 {
                     // Undo the converted happens.
-                    Vector2 pos = Camera.main.WorldToScreenPoint(new Vector2(undoAction.convertPos.x, undoAction.convertPos.y));
+                    Vector2 pos = Camera.main.WorldToScreenPoint(undoAction.convertPos);
                     Ray ray = Camera.main.ScreenPointToRay(pos);
                     RaycastHit2D rayHit = Physics2D.Raycast(ray.origin, ray.direction);
                     if (rayHit.collider != null)
@@ -709,7 +709,7 @@ public class BoardController : MonoBehaviour
             }
             else
             {
-                Vector2 pos = Camera.main.WorldToScreenPoint(new Vector2(undoAction.newPos.x, undoAction.newPos.y));
+                Vector2 pos = Camera.main.WorldToScreenPoint(undoAction.newPos);
                 Ray ray = Camera.main.ScreenPointToRay(pos);
                 RaycastHit2D rayHit = Physics2D.Raycast(ray.origin, ray.direction);
                 if (rayHit.collider != null)
